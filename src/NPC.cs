@@ -40,6 +40,7 @@ public class NPC : MonoBehaviour
     private float _material2Timer;
     private int _pickedId = -1;
     private NPCOrder _order;
+    private PatienceTimer _patience;
 
     /// <summary>
     /// Shared by all NPC instances, so the shuffle spreads appearances across visitors rather than
@@ -56,6 +57,15 @@ public class NPC : MonoBehaviour
         if (targetRenderer == null) targetRenderer = GetComponent<Renderer>();
         if (targetRenderer == null) targetRenderer = GetComponentInChildren<Renderer>();
         _order = GetComponent<NPCOrder>();
+        _patience = GetComponent<PatienceTimer>();
+        if (_patience != null) _patience.onExpired += OnPatienceExpired;
+    }
+
+    /// <summary>Терпение кончилось: посетитель уходит необслуженным, рейтинг теряет звёзды.</summary>
+    void OnPatienceExpired()
+    {
+        if (CafeRating.Instance != null) CafeRating.Instance.Penalize("посетитель не дождался");
+        Release();
     }
 
     /// <summary>
@@ -135,6 +145,8 @@ public class NPC : MonoBehaviour
             VisitorQueue.Instance.Unregister(this);
         if (_order != null)
             _order.CancelOrder();
+        if (_patience != null)
+            _patience.Pause();
 
         _hasTarget = false;
         _arrived = false;
@@ -304,5 +316,7 @@ public class NPC : MonoBehaviour
     {
         if (_order != null && index == 0)
             _order.BeginOrder(99);
+        if (_patience != null && index == 0)
+            _patience.Restart();
     }
 }

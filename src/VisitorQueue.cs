@@ -22,6 +22,9 @@ public class VisitorQueue : MonoBehaviour
 
     public bool HasSlot => _active.Count < maxConcurrent;
 
+    /// <summary>Посетитель на точке 1 (его обслуживают), или null.</summary>
+    public NPC First => _active.Count > 0 ? _active[0] : null;
+
     readonly List<NPC> _active = new List<NPC>();
 
     void Awake()
@@ -38,6 +41,19 @@ public class VisitorQueue : MonoBehaviour
         // builds an empty pool.
         if (GetComponent<VisitorPool>() == null)
             gameObject.AddComponent<VisitorPool>();
+    }
+
+    void Update()
+    {
+        // Пока есть место в очереди и свободный посетитель в пуле — берём его и запускаем.
+        VisitorPool pool = GetComponent<VisitorPool>();
+        while (HasSlot && pool != null && pool.HasFree)
+        {
+            NPC npc = pool.Get();
+            if (npc == null)
+                break;
+            npc.StartNPC();
+        }
     }
 
     /// <summary>
