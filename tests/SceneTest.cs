@@ -35,6 +35,17 @@ public abstract class SceneTest : IDisposable
         for (int i = 0, n = (int)Math.Round(seconds / Frame); i < n; i++) Host.Step(Frame);
     }
 
+    /// <summary>Runs frames until the condition holds; false if it never did within the time.</summary>
+    protected static bool RunUntil(Func<bool> condition, float maxSeconds = 10f)
+    {
+        for (int i = 0; i < maxSeconds / Frame; i++)
+        {
+            if (condition()) return true;
+            Host.Step(Frame);
+        }
+        return condition();
+    }
+
     /// <summary>The main camera at z = -5, looking along +z at the origin.</summary>
     protected static Camera MainCamera()
     {
