@@ -188,7 +188,7 @@ public class CoffeePack : MonoBehaviour
     /// <summary>Луч вниз из raycastOrigin. Возвращает турку под объектом или null.</summary>
     TurkaData RaycastTurka()
     {
-        if (raycastOrigin == null || _cam == null) return null;
+        if (raycastOrigin == null) return null;
 
         Vector3 down = raycastOrigin.TransformDirection(Vector3.down);
         // RaycastAll returns hits in no guaranteed order, and the first qualifying hit in the

@@ -180,11 +180,9 @@ public class NPCOrder : MonoBehaviour
     /// <summary>NPC ушёл без обслуживания — прячем бабл.</summary>
     public void CancelOrder()
     {
-        // Another NPC holds the bubble, so this one has nothing on screen to cancel.
-        if (_activeOwner != null && _activeOwner != this)
-            return;
-
-        _activeOwner = null;
+        // The owner slot is freed only if still ours; another NPC may hold it by now.
+        if (_activeOwner == this)
+            _activeOwner = null;
 
         if (_routine != null)
         {

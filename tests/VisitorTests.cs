@@ -90,6 +90,23 @@ public class VisitorTests : SceneTest
         Assert.False(patience.IsRunning);
     }
 
+    [Fact]
+    public void AVisitorLeavingUnservedDropsItsOrderWhileAnotherOneOrders()
+    {
+        Visitors v = MakeVisitors(poolSize: 2, maxConcurrent: 2);
+        Assert.True(RunUntil(() => v.queue.First != null && v.queue.First.GetComponent<NPCOrder>().HasOrder));
+        NPC head = v.queue.First;
+        NPCOrder order = head.GetComponent<NPCOrder>();
+        AllVisitors().Single(n => n != head).GetComponent<NPCOrder>().BeginOrder();
+
+        head.Release();
+        Assert.False(order.HasOrder);
+        Assert.Equal("", order.orderText.text);
+        Run(1f);
+        Assert.Equal(0f, order.TextMenu.anchoredPosition.y);
+        Assert.False(order.HasOrder);
+    }
+
     sealed class Counter
     {
         public Glass glass;
