@@ -85,17 +85,17 @@ public class VisitorPool : MonoBehaviour
             GameObject copy = Object.Instantiate(prefab);
             copy.name = prefab.name + "_pooled";
 
-            NPC c = copy.GetComponent<NPC>();
-            if (c == null) c = copy.GetComponentInChildren<NPC>();
+            NPC npc = copy.GetComponent<NPC>();
+            if (npc == null) npc = copy.GetComponentInChildren<NPC>();
 
-            if (c == null)
+            if (npc == null)
             {
                 // A copy with no NPC is dropped, so the pool can end up smaller than size.
                 Object.Destroy(copy);
                 continue;
             }
 
-            _all.Add(c);
+            _all.Add(npc);
             copy.transform.position = _spawnPos;
         }
 
@@ -110,28 +110,28 @@ public class VisitorPool : MonoBehaviour
             return null;
 
         // Ищем первый НЕ-активный в _active.
-        foreach (NPC c in _all)
+        foreach (NPC npc in _all)
         {
             // Destroyed NPCs compare equal to null under Unity and are skipped.
-            if (c == null || _active.Contains(c))
+            if (npc == null || _active.Contains(npc))
                 continue;
 
-            _active.Add(c);
-            c.transform.position = SpawnPosition;
-            return c;
+            _active.Add(npc);
+            npc.transform.position = SpawnPosition;
+            return npc;
         }
 
         return null;
     }
 
     /// <summary>Вернуть NPC в пул.</summary>
-    public void Release(NPC f)
+    public void Release(NPC npc)
     {
-        if (f == null)
+        if (npc == null)
             return;
 
         // Releasing an NPC that is not active only moves it back to the spawn point.
-        _active.Remove(f);
-        f.transform.position = SpawnPosition;
+        _active.Remove(npc);
+        npc.transform.position = SpawnPosition;
     }
 }

@@ -60,18 +60,18 @@ public class VisitorQueue : MonoBehaviour
     /// Returns the slot index, or -1 when maxConcurrent NPCs are already active. The same NPC can
     /// be added twice.
     /// </summary>
-    public int Register(NPC f)
+    public int Register(NPC npc)
     {
         if (_active.Count >= maxConcurrent)
             return -1;
 
-        _active.Add(f);
+        _active.Add(npc);
         return _active.Count - 1;
     }
 
-    public void Unregister(NPC f)
+    public void Unregister(NPC npc)
     {
-        int i = _active.IndexOf(f);
+        int i = _active.IndexOf(npc);
         if (i < 0) return;
 
         _active.RemoveAt(i);
@@ -83,12 +83,12 @@ public class VisitorQueue : MonoBehaviour
                 _active[n].OnQueueIndexChanged(n);
     }
 
-    public int IndexOf(NPC f)
+    public int IndexOf(NPC npc)
     {
-        if (f == null)
+        if (npc == null)
             return -1;
 
-        return _active.IndexOf(f);
+        return _active.IndexOf(npc);
     }
 
     /// <summary>
@@ -101,14 +101,14 @@ public class VisitorQueue : MonoBehaviour
         if (idx >= _active.Count)
             return;
 
-        NPC c = _active[idx];
-        if (c == null)
+        NPC npc = _active[idx];
+        if (npc == null)
             return;
 
         if (debugLogs)
             Debug.Log("[VisitorQueue] Убираем посетителя (id=" + id + ").");
 
         // Leaving the queue is handled by the NPC's own Release, not here.
-        c.Release();
+        npc.Release();
     }
 }
